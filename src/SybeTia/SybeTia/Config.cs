@@ -6,7 +6,7 @@ namespace pos2camt54
 	[Flags]
 	public enum Errors
 	{
-		BackupFailed = 1, WriteFailed = 2
+		NoError = 0, BackupFailed = 1, WriteFailed = 2
 	}
 
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Timers;
 using System.Windows.Forms;
 using static System.Windows.Forms.AnchorStyles;
-using static System.Windows.Forms.LayoutStyle;
 
 namespace pos2camt54
 {
