@@ -20,8 +20,13 @@ namespace Pos2xml.Tests
 			Assert.Contains("<variable_symbol>000000042000003</variable_symbol><card_number>4999999999999999</card_number>", xml);
 			Assert.Contains("<netto>19.70</netto><netto_CRDB>DB</netto_CRDB>", xml);
 			Assert.Contains("<asoc>MC</asoc><sum_brutto_transaction_currency>130.00</sum_brutto_transaction_currency>", xml);
+			Assert.Contains("<sum_firm_transaction>3</sum_firm_transaction>", xml);
 			Assert.Contains("<sum_firm_netto>108.35</sum_firm_netto><sum_firm_netto_CRDB>CR</sum_firm_netto_CRDB>", xml);
 			Assert.Contains("Subor vyexportovany vo formate 'XML (ČSOB)' ako 'out/unicard_pos.XML'", Exe.Read(dir, "pos2xml.log"));
+			// subor bez pripony
+			File.Copy(Path.Combine(dir, "unicard.pos"), Path.Combine(dir, "unicard"));
+			Assert.Equal(0, Exe.Run(dir, "-batch", "unicard", "out", "-csob"));
+			Assert.Equal(xml, Exe.Read(dir, "out/unicard_.XML"));
 		}
 
 		[Fact]
@@ -46,6 +51,13 @@ namespace Pos2xml.Tests
 			Assert.Equal(new[] { "t;;;100.00;;;5412345678901234;;;;;;;;;-1.50;\"EUR\"", "t;;;30.00;;;4111111111111111;;;;;;;;;-0.45;\"EUR\"", "w;;;;;;;;;;;;;;;;" }, mc.Skip(1));
 			Assert.Contains("t;;;-20.00;;;4999999999999999;;;;;;;;;-0.30;\"EUR\"", Exe.Read(dir, "out/20261201_02_VISA_20_0_DB.csv"));
 			Assert.Equal(2, Directory.GetFiles(Path.Combine(dir, "out")).Length);
+			// transakcia po poslednom sumari ostava v rozpracovanom subore
+			File.WriteAllLines(Path.Combine(dir, "unicard.pos"), File.ReadAllLines(Path.Combine(dir, "unicard.pos")).SelectMany(l => l.StartsWith("042")
+				? new[] { l, "03T0000002  D22222202612010000000420000044999999999999999        0000000000010.00CR0000000000000.150000000000009.85CR" } : new[] { l }));
+			Directory.Delete(Path.Combine(dir, "out"), true);
+			Directory.CreateDirectory(Path.Combine(dir, "out"));
+			Assert.Equal(0, Exe.Run(dir, "-batch", "unicard.pos", "out", "-payu"));
+			Assert.Equal("t;;;10.00;;;4999999999999999;;;;;;;;;-0.15;\"EUR\"", File.ReadAllLines(Path.Combine(dir, "out/20261201_rozpracovane.csv")).Last());
 		}
 
 		[Fact]
@@ -107,6 +119,7 @@ namespace Pos2xml.Tests
 			string xml = Exe.Read(dir, "out/druhy_9876543210_pos.XML");
 			Assert.Contains("Obchod Dva", xml);
 			Assert.DoesNotContain("Obchod Jeden", xml);
+			Assert.Contains("<sum_firm_transaction>1</sum_firm_transaction><sum_firm_brutto_transaction_currency>20.00</sum_firm_brutto_transaction_currency>", xml);
 		}
 
 		[Fact]
@@ -134,7 +147,7 @@ namespace Pos2xml.Tests
 			Assert.Contains("<bank_account>1234567890</bank_account><bank_code>1100</bank_code>", xml);
 			Assert.Contains("<bank_account>2222222222</bank_account><bank_code>0900</bank_code>", xml);
 			Assert.Contains("<invoice_number>Visa: Nakup</invoice_number><card_number>459999******1234</card_number><brutto_transaction_currency>25.00</brutto_transaction_currency>", xml);
-			Assert.Contains("<invoice_number>Firma X: Vratenie</invoice_number><card_number>REF123</card_number>", xml);
+			Assert.Contains("<invoice_number>Firma X &amp; Y: Vratenie</invoice_number><card_number>REF123</card_number>", xml);
 			Assert.Contains("<netto>10.00</netto><netto_CRDB>DB</netto_CRDB>", xml);
 			Assert.Contains("Nacitanie suboru 'revolut.csv', Revolut, z prikazoveho riadku.", Exe.Read(dir, "pos2xml.log"));
 		}

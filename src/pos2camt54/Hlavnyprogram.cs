@@ -140,7 +140,7 @@ namespace pos2camt54
             {
               case "XML (C53)":
                 {
-                  string exten = "_" + Path.GetExtension(rec.FileName).Substring(1) + ".XML";     // pripona
+                  string exten = "_" + Path.GetExtension(rec.FileName).TrimStart('.') + ".XML";     // pripona
                   if (suffix.Equals(string.Empty))
                   {
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + exten;
@@ -155,7 +155,7 @@ namespace pos2camt54
                 break;
               case "TRX":
                 {
-                  string exten = "_TRX_" + Path.GetExtension(rec.FileName).Substring(1) + ".txt";     // pripona
+                  string exten = "_TRX_" + Path.GetExtension(rec.FileName).TrimStart('.') + ".txt";     // pripona
                   if (suffix.Equals(string.Empty))            // jeden suffix, bez buniek
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + exten;
                   else
@@ -169,7 +169,7 @@ namespace pos2camt54
                 break;
               case "XML (ČSOB)":      // XML
                 {
-                  string exten = "_" + Path.GetExtension(rec.FileName).Substring(1) + ".XML";     // pripona
+                  string exten = "_" + Path.GetExtension(rec.FileName).TrimStart('.') + ".XML";     // pripona
                   if (suffix.Equals(string.Empty))            // zvlastny pripad ked ocakavame iba jeden suffix
                   {
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + exten;

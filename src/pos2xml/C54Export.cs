@@ -20,7 +20,7 @@ namespace pos2camt54
             string timestamp = trans.TimeStamp.ToString("yyyyMMdd");
             string tstime = trans.TimeStamp.ToString("HHmmss");
 
-            string bullshit, numbers, card = trans.CardOrOrder;
+            string bullshit, numbers, card = System.Security.SecurityElement.Escape(trans.CardOrOrder);
             if (trans.Symbol.All(c => (c >= '0' && c <= '9')))
             {
                 // je to cislo => variable symbol
@@ -30,7 +30,7 @@ namespace pos2camt54
             else
             {
                 // je to text => invoice (bullshit)
-                bullshit = trans.Symbol;
+                bullshit = System.Security.SecurityElement.Escape(trans.Symbol);
                 numbers = string.Empty;
             }
             if (numbers.Length > 0 || expandempty && (numbers.Length == 0))
@@ -104,6 +104,9 @@ namespace pos2camt54
             using (StreamWriter sw = File.CreateText(FileName))
             {
                 string filedate = file.FileDate.ToString("yyyy-MM-dd");
+                // sumar firmy iba za exportovane strediska
+                int firmtnas = 0;
+                decimal firmbrutto = 0, firmprovisions = 0, firmnetto = 0, firmcashback = 0;
 
                 sw.WriteLine(@"<?xml version=""1.0"" encoding=""utf-8""?><report>");
                 sw.WriteLine(@" <firm_header><type>01</type><firm_id>{0}</firm_id><firm_name><![CDATA[{1}]]></firm_name><date>{2}</date><order>{3}</order></firm_header>", file.MerchantNumber, file.MerchantName, filedate, file.FileIndex);
@@ -166,6 +169,8 @@ namespace pos2camt54
                                 , (store.TotalNetto >= 0) ? "CR" : "DB");
                             sw.Write(@"<sum_merchant_cashback>{0}</sum_merchant_cashback><sum_merchant_cashback_CRDB>{1}</sum_merchant_cashback_CRDB>", Math.Abs(store.TotalCashback).ToString("0.00", CultureInfo.InvariantCulture), (store.TotalCashback >= 0) ? "CR" : "DB");
                             sw.WriteLine(@"</merchant_total>");
+                            firmtnas += numberoftnas;
+                            firmbrutto += store.TotalBrutto; firmprovisions += store.TotalProvisions; firmnetto += store.TotalNetto; firmcashback += store.TotalCashback;
 
                             sw.WriteLine(@"  </merchant>");
                         }
@@ -175,17 +180,17 @@ namespace pos2camt54
 
                 // basket summary
                 sw.Write(@" <firm_total><type>06</type><firm_id>{0}</firm_id><sum_firm_transaction>{1}</sum_firm_transaction>"
-                    , file.MerchantNumber, file.StoreRecords.Count);
+                    , file.MerchantNumber, firmtnas);
                 sw.Write(@"<sum_firm_brutto_transaction_currency>{0}</sum_firm_brutto_transaction_currency><transaction_currency>EUR</transaction_currency>"
-                    , Math.Abs(file.TotalBrutto).ToString("0.00", CultureInfo.InvariantCulture));
+                    , Math.Abs(firmbrutto).ToString("0.00", CultureInfo.InvariantCulture));
                 sw.Write(@"<sum_firm_brutto_account_currency>{0}</sum_firm_brutto_account_currency><sum_firm_brutto_CRDB>{1}</sum_firm_brutto_CRDB>"
-                    , Math.Abs(file.TotalBrutto).ToString("0.00", CultureInfo.InvariantCulture), (file.TotalBrutto >= 0) ? "CR" : "DB");
+                    , Math.Abs(firmbrutto).ToString("0.00", CultureInfo.InvariantCulture), (firmbrutto >= 0) ? "CR" : "DB");
                 sw.Write(@"<sum_firm_IF>0.00</sum_firm_IF><sum_firm_AF>0.00</sum_firm_AF><sum_firm_fee>{0}</sum_firm_fee>"
-                    , file.TotalProvisions.ToString("0.00", CultureInfo.InvariantCulture));
+                    , firmprovisions.ToString("0.00", CultureInfo.InvariantCulture));
                 sw.Write(@"<sum_firm_netto>{0}</sum_firm_netto><sum_firm_netto_CRDB>{1}</sum_firm_netto_CRDB>"
-                    , Math.Abs(file.TotalNetto).ToString("0.00", CultureInfo.InvariantCulture), (file.TotalNetto >= 0) ? "CR" : "DB");
+                    , Math.Abs(firmnetto).ToString("0.00", CultureInfo.InvariantCulture), (firmnetto >= 0) ? "CR" : "DB");
                 sw.Write(@"<sum_firm_cashback>{0}</sum_firm_cashback><sum_firm_cashback_CRDB>{1}</sum_firm_cashback_CRDB><account_currency>EUR</account_currency>"
-                    , Math.Abs(file.TotalCashback).ToString("0.00", CultureInfo.InvariantCulture), (file.TotalCashback >= 0) ? "CR" : "DB");
+                    , Math.Abs(firmcashback).ToString("0.00", CultureInfo.InvariantCulture), (firmcashback >= 0) ? "CR" : "DB");
                 sw.WriteLine(@" </firm_total>");
 
                 foreach (CardSpecialCategory cat in file.cats)

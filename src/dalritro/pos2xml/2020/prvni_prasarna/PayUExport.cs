@@ -82,7 +82,7 @@ namespace pos2camt54
 			}
 
 			// ak by celym dnom neprisli ziadne transakcie a suumarbiky, tak treba zmazat nepotrebny subor
-			if (File.Exists(FilePath + outFileName))
+			if (File.Exists(FilePath + outFileName) && File.ReadLines(FilePath + outFileName).All(l => l == HeaderConst))
 			{
 				File.Delete(FilePath + outFileName);
 			}
