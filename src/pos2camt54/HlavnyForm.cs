@@ -26,7 +26,7 @@ namespace pos2camt54
 			DragDrop += HlavnyProgram.DragDrop;
 
 			Name = "hlavne_okno";
-			Text = "Konverzia POS pohybov, POS2XML v1.94";
+			Text = HlavnyProgram.AppVersion;
 			Width = 800;
 			Height = 600;
 			WindowState = FormWindowState.Normal;

@@ -97,7 +97,7 @@ namespace pos2camt54
     static void ExportFiles(string outdir, string format, bool interactive)
     {
       // defaultny format
-      if (format == "") format = "XML (ČSOB)";
+      if (format == "") format = ProgramSettings.OUTFORMAT_CAMT54;
 
       foreach (CardPaymentFile rec in files)
       {
@@ -138,7 +138,7 @@ namespace pos2camt54
           {
             switch (format)
             {
-              case "XML (C53)":
+              case ProgramSettings.OUTFORMAT_C53:
                 {
                   string exten = "_" + Path.GetExtension(rec.FileName).TrimStart('.') + ".XML";     // pripona
                   if (suffix.Equals(string.Empty))
@@ -153,7 +153,7 @@ namespace pos2camt54
                   }
                 }
                 break;
-              case "TRX":
+              case ProgramSettings.OUTFORMAT_TRX:
                 {
                   string exten = "_TRX_" + Path.GetExtension(rec.FileName).TrimStart('.') + ".txt";     // pripona
                   if (suffix.Equals(string.Empty))            // jeden suffix, bez buniek
@@ -162,12 +162,12 @@ namespace pos2camt54
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_" + suffix + exten;
                 }
                 break;
-              case "CSV (ČSOB)":      // jediny pripad ked ignorujeme nazov vstupneho suboru
+              case ProgramSettings.OUTFORMAT_AXAS:      // jediny pripad ked ignorujeme nazov vstupneho suboru
                 {
                   fn = outdir + dirsep + "CO" + rec.FileDate.ToString("yyMMdd", System.Globalization.CultureInfo.InvariantCulture) + ".COTO";
                 }
                 break;
-              case "XML (ČSOB)":      // XML
+              case ProgramSettings.OUTFORMAT_CAMT54:      // XML
                 {
                   string exten = "_" + Path.GetExtension(rec.FileName).TrimStart('.') + ".XML";     // pripona
                   if (suffix.Equals(string.Empty))            // zvlastny pripad ked ocakavame iba jeden suffix
@@ -178,7 +178,7 @@ namespace pos2camt54
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_" + suffix + exten;
                 }
                 break;
-              case "PayU (STORMWARE)":
+              case ProgramSettings.OUTFORMAT_PAYU:
                 {
                   fn = outdir + dirsep;
                 }
@@ -211,23 +211,23 @@ namespace pos2camt54
             if (format != null)
               switch (format)
               {
-                case "XML (ČSOB)":
+                case ProgramSettings.OUTFORMAT_CAMT54:
                   C54Export.LoadData(rec);
                   C54Export.Export(fn, settings, suffix);
                   break;
-                case "TRX":
+                case ProgramSettings.OUTFORMAT_TRX:
                   TrxExport.LoadData(rec);
                   TrxExport.Export(fn, suffix);
                   break;
-                case "CSV (ČSOB)":
+                case ProgramSettings.OUTFORMAT_AXAS:
                   AxaSExport.LoadData(rec);
                   AxaSExport.Export(fn, suffix, settings);
                   break;
-                case "XML (C53)":
+                case ProgramSettings.OUTFORMAT_C53:
                   C53Export.LoadData(rec);
                   C53Export.Export(fn, logfile, suffix, settings);
                   break;
-                case "PayU (STORMWARE)":
+                case ProgramSettings.OUTFORMAT_PAYU:
                   PayUExport.LoadData(rec);
                   PayUExport.Export(fn, settings);
                   break;
@@ -381,7 +381,7 @@ namespace pos2camt54
     /// </summary>
     public static void DragDrop(object sender, DragEventArgs e)
     {
-      Array filelist = e.Data.GetData("FileDrop") as Array;
+      Array filelist = e.Data.GetData(DataFormats.FileDrop) as Array;
       if (filelist != null)
       {
         foreach (object fil in filelist)
@@ -515,15 +515,15 @@ namespace pos2camt54
         else if (args [i] == "-bank")
           suppliedBankCode = args [++i];
         else if (args [i] == "-csob" || args [i] == "-camt" || args [i] == "-camt054")
-          outputformat = "XML (ČSOB)";
+          outputformat = ProgramSettings.OUTFORMAT_CAMT54;
         else if (args [i] == "-trx")
-          outputformat = "TRX";
+          outputformat = ProgramSettings.OUTFORMAT_TRX;
         else if (args [i] == "-c53")
-          outputformat = "XML (C53)";
+          outputformat = ProgramSettings.OUTFORMAT_C53;
         else if (args [i] == "-csv" || args [i] == "-csvcsob")
-          outputformat = "CSV (ČSOB)";
+          outputformat = ProgramSettings.OUTFORMAT_AXAS;
         else if (args [i] == "-payu")
-          outputformat = "PayU (STORMWARE)";
+          outputformat = ProgramSettings.OUTFORMAT_PAYU;
         else
           filemasks.Add(args[i]);                               // tie nic necakaju, su to samostatne prepinace
       }

@@ -71,7 +71,7 @@ namespace pos2camt54
 
 			i_export_format = new ComboBox();
 			i_export_format.Dock = DockStyle.Fill;
-			i_export_format.Items.AddRange(new object[] { "XML (ČSOB)", "TRX", "XML (C53)", "CSV (ČSOB)", "PayU (STORMWARE)" });
+			i_export_format.Items.AddRange(new object[] { ProgramSettings.OUTFORMAT_CAMT54, ProgramSettings.OUTFORMAT_TRX, ProgramSettings.OUTFORMAT_C53, ProgramSettings.OUTFORMAT_AXAS, ProgramSettings.OUTFORMAT_PAYU });
 
 			// join POS with account transactions (C53)
 			Label label4 = new Label();
