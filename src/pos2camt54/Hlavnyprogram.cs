@@ -691,9 +691,9 @@ namespace pos2camt54
       errors = Errors.NoError;
       source = FileSource.FileFromUnknownSource;
       format = string.Empty;
-      TotalBrutto = (decimal)0.0;
-      TotalNetto = (decimal)0.0;
-      TotalProvisions = (decimal)0.0;
+      TotalBrutto = 0.0M;
+      TotalNetto = 0.0M;
+      TotalProvisions = 0.0M;
       StoreRecords = new List<CardPaymentStoreRecord>();
       cats = new List<CardSpecialCategory>();
     }

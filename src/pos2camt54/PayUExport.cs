@@ -40,9 +40,9 @@ namespace pos2camt54
 							// transakcii 
 							outputFile = File.AppendText(FilePath + outFileName);
 							outputFile.WriteLine("t;;;{0};;;{1};;;;;;;;;-{2};\"EUR\"",
-								((CardPaymentTransactionRecord)trns).Brutto.ToString("F2", CultureInfo.InvariantCulture),
+								trns.Brutto.ToString("F2", CultureInfo.InvariantCulture),
 								((CardPaymentTransactionRecord)trns).CardOrOrder.TrimStart(new char[] { '0' }),
-								((CardPaymentTransactionRecord)trns).Provision.ToString("F2", CultureInfo.InvariantCulture));
+								trns.Provision.ToString("F2", CultureInfo.InvariantCulture));
 							outputFile.Close();
 						}
 						else if (trns is CardPaymentSummaryRecord)
@@ -51,7 +51,7 @@ namespace pos2camt54
 							index++;
 
 							string DB = "CR";
-							decimal SUMA = ((CardPaymentSummaryRecord)trns).Brutto;
+							decimal SUMA = trns.Brutto;
 							if (SUMA < 0) { DB = "DB"; SUMA = -(SUMA); } // zmena znamienka
 
 							string outFileName2 = string.Format("{0:yyyyMMdd}_{1:D2}_{2}_{3:F0}_{4:F0}_{5}.csv",

@@ -46,7 +46,6 @@ namespace pos2camt54
 
 										string Timestamp = trn.TimeStamp.ToString("yyMMddHHmmss");
 										int TRXint = counter % 10000;
-										string CardOrOrder = trn.CardOrOrder;
 										string CardOrOrderMask;
 										string TRXNote;
 										string trxType = trn.Symbol.Substring(6, 3);
@@ -57,8 +56,8 @@ namespace pos2camt54
 										else if (trxType == "082") { TRXNote = "J"; } // jcb
 										else { TRXNote = "X"; } // undefined
 
-										CardOrOrderMask = CardOrOrder.Substring(CardOrOrder.Length - 4);
-										CardOrOrderMask = CardOrOrderMask.PadLeft(CardOrOrder.Length - 4, '*');
+										CardOrOrderMask = trn.CardOrOrder.Substring(trn.CardOrOrder.Length - 4);
+										CardOrOrderMask = CardOrOrderMask.PadLeft(trn.CardOrOrder.Length - 4, '*');
 
 										outputFile.WriteLine("{0}{1:0000}   {2}  {3}      {4:yyyyMMdd}  {4:HHmmss}  {5}  {6}{7:00000000}     {8:0000000}    {9}{10:00000000}   {11}{12}",
 											Timestamp,

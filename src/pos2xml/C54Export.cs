@@ -40,11 +40,6 @@ namespace pos2camt54
             if (card.Length > 0 || (expandempty && (card.Length == 0)))
                 card = "<card_number>" + card + "</card_number>";
 
-            decimal brut = trans.Brutto;
-            decimal provision = trans.Provision;
-            decimal net = trans.Netto;
-            decimal cashback = trans.Cashback;
-
             if (tstime != "120000")
                 tstime = "<time>" + tstime + "</time>";
             else
@@ -53,10 +48,10 @@ namespace pos2camt54
             string str = string.Empty
             + "     " + string.Format("<transaction><type>03</type><terminal_id>{0}</terminal_id><auth_code>{1}</auth_code><date>{2}</date>{3}", trans.Terminal, trans.AuthCode, timestamp, tstime)
             + (string.Format("{0}{1}{2}", bullshit, numbers, card))
-            + string.Format("<brutto_transaction_currency>{0}</brutto_transaction_currency><brutto_account_currency>{0}</brutto_account_currency>", (Math.Abs(brut)).ToString("0.00", CultureInfo.InvariantCulture))
-            + string.Format("<brutto_CRDB>{0}</brutto_CRDB><IF>0.00</IF><AF>0.00</AF><fee>{1}</fee>", (brut >= 0) ? "CR" : "DB", provision.ToString("0.00", CultureInfo.InvariantCulture))
-            + string.Format("<netto>{0}</netto><netto_CRDB>{1}</netto_CRDB>", (Math.Abs(net)).ToString("0.00", CultureInfo.InvariantCulture), (net >= 0) ? "CR" : "DB")
-            + string.Format("<cashback>{0}</cashback><cashback_CRDB>{1}</cashback_CRDB>", (Math.Abs(cashback)).ToString("0.00", CultureInfo.InvariantCulture), (cashback >= 0) ? "CR" : "DB")
+            + string.Format("<brutto_transaction_currency>{0}</brutto_transaction_currency><brutto_account_currency>{0}</brutto_account_currency>", (Math.Abs(trans.Brutto)).ToString("0.00", CultureInfo.InvariantCulture))
+            + string.Format("<brutto_CRDB>{0}</brutto_CRDB><IF>0.00</IF><AF>0.00</AF><fee>{1}</fee>", (trans.Brutto >= 0) ? "CR" : "DB", trans.Provision.ToString("0.00", CultureInfo.InvariantCulture))
+            + string.Format("<netto>{0}</netto><netto_CRDB>{1}</netto_CRDB>", (Math.Abs(trans.Netto)).ToString("0.00", CultureInfo.InvariantCulture), (trans.Netto >= 0) ? "CR" : "DB")
+            + string.Format("<cashback>{0}</cashback><cashback_CRDB>{1}</cashback_CRDB>", (Math.Abs(trans.Cashback)).ToString("0.00", CultureInfo.InvariantCulture), (trans.Cashback >= 0) ? "CR" : "DB")
             + string.Format("</transaction>");
             return str;
         }
