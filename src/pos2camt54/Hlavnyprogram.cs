@@ -132,7 +132,7 @@ namespace pos2camt54
         foreach (string suffix in suffices)
         {
           string fn = outdir + dirsep + "nepriradene_meno.txt";
-          string logfile = outdir + dirsep + "nepriradene_meno_2.txt";
+          string posfile = outdir + dirsep + "nepriradene_meno_2.txt";
 
           if (format != null)
           {
@@ -144,12 +144,12 @@ namespace pos2camt54
                   if (suffix.Equals(string.Empty))
                   {
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + exten;
-                    logfile = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_POS" + exten;
+                    posfile = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_POS" + exten;
                   }
                   else
                   {
                     fn = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_" + suffix + exten;
-                    logfile = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_" + suffix + "_POS" + exten;
+                    posfile = outdir + dirsep + Path.GetFileNameWithoutExtension(rec.FileName) + "_" + suffix + "_POS" + exten;
                   }
                 }
                 break;
@@ -225,7 +225,7 @@ namespace pos2camt54
                   break;
                 case ProgramSettings.OUTFORMAT_C53:
                   C53Export.LoadData(rec);
-                  C53Export.Export(fn, logfile, suffix, settings);
+                  C53Export.Export(fn, posfile, suffix, settings);
                   break;
                 case ProgramSettings.OUTFORMAT_PAYU:
                   PayUExport.LoadData(rec);

@@ -217,14 +217,14 @@ namespace pos2camt54
 		{
 			try
 			{
-				bool bShortFmt = false;
+				bool bLongCashback = false;
 				bool bReserved = false;
 
 				switch (line.Length)
 				{
-					case 68: bShortFmt = false; break;
-					case 82: bShortFmt = true; break;
-					case 84: bShortFmt = false; bReserved = true; break;
+					case 68: bLongCashback = false; break;
+					case 82: bLongCashback = true; break;
+					case 84: bLongCashback = false; bReserved = true; break;
 					default: throw new Exception("Nespravna dlzka zaznamu (ma byt 68/82 znakov)");
 				}
 
@@ -240,7 +240,7 @@ namespace pos2camt54
 				if (line.Substring(f, 2) == "DB") { summ.Netto = -summ.Netto; } f += 2;
 
 				// Cashback na rovnakom podklade ako Brutto (vratane jeho znamienka)
-				if (bShortFmt)
+				if (bLongCashback)
 				{
 					decimal.TryParse(line.Substring(f, 12), System.Globalization.NumberStyles.Currency, CultureInfo.InvariantCulture, out summ.Cashback); f += 12;
 					if (line.Substring(f, 2) == "DB") { summ.Cashback = -summ.Cashback; } f += 2;

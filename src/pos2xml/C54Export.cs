@@ -20,23 +20,23 @@ namespace pos2camt54
             string timestamp = trans.TimeStamp.ToString("yyyyMMdd");
             string tstime = trans.TimeStamp.ToString("HHmmss");
 
-            string bullshit, numbers, card = System.Security.SecurityElement.Escape(trans.CardOrOrder);
+            string invoice, numbers, card = System.Security.SecurityElement.Escape(trans.CardOrOrder);
             if (trans.Symbol.All(c => (c >= '0' && c <= '9')))
             {
                 // je to cislo => variable symbol
-                bullshit = string.Empty;
+                invoice = string.Empty;
                 numbers = trans.Symbol;
             }
             else
             {
-                // je to text => invoice (bullshit)
-                bullshit = System.Security.SecurityElement.Escape(trans.Symbol);
+                // je to text => invoice
+                invoice = System.Security.SecurityElement.Escape(trans.Symbol);
                 numbers = string.Empty;
             }
             if (numbers.Length > 0 || expandempty && (numbers.Length == 0))
                 numbers = "<variable_symbol>" + numbers + "</variable_symbol>";
-            if (bullshit.Length > 0 || (expandempty && (bullshit.Length == 0)))
-                bullshit = "<invoice_number>" + bullshit + "</invoice_number>";
+            if (invoice.Length > 0 || (expandempty && (invoice.Length == 0)))
+                invoice = "<invoice_number>" + invoice + "</invoice_number>";
             if (card.Length > 0 || (expandempty && (card.Length == 0)))
                 card = "<card_number>" + card + "</card_number>";
 
@@ -47,7 +47,7 @@ namespace pos2camt54
             
             string str = string.Empty
             + "     " + string.Format("<transaction><type>03</type><terminal_id>{0}</terminal_id><auth_code>{1}</auth_code><date>{2}</date>{3}", trans.Terminal, trans.AuthCode, timestamp, tstime)
-            + (string.Format("{0}{1}{2}", bullshit, numbers, card))
+            + (string.Format("{0}{1}{2}", invoice, numbers, card))
             + string.Format("<brutto_transaction_currency>{0}</brutto_transaction_currency><brutto_account_currency>{0}</brutto_account_currency>", (Math.Abs(trans.Brutto)).ToString("0.00", CultureInfo.InvariantCulture))
             + string.Format("<brutto_CRDB>{0}</brutto_CRDB><IF>0.00</IF><AF>0.00</AF><fee>{1}</fee>", (trans.Brutto >= 0) ? "CR" : "DB", trans.Provision.ToString("0.00", CultureInfo.InvariantCulture))
             + string.Format("<netto>{0}</netto><netto_CRDB>{1}</netto_CRDB>", (Math.Abs(trans.Netto)).ToString("0.00", CultureInfo.InvariantCulture), (trans.Netto >= 0) ? "CR" : "DB")
